@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using Ellemex.License;
+using SolutionExplorerCLI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -66,6 +67,30 @@ public class SolutionExplorer
         }
 
         return retVal;
+    }
+
+    public bool IsInstalledApp(int appId)
+    {
+        return getAppPath((EllemexApplicationId)appId) != string.Empty;
+    }
+
+    /// <summary>
+    /// The install record that getAppPath picks and the file version of that file; null when
+    /// there is none.
+    /// </summary>
+    public ApplicationInstallationInfo this[int appId]
+    {
+        get
+        {
+            string path = getAppPath((EllemexApplicationId)appId);
+            if (path == string.Empty)
+                return null;
+            return new ApplicationInstallationInfo
+            {
+                InstallationPath = path,
+                AppVersion = System.Diagnostics.FileVersionInfo.GetVersionInfo(path).FileVersion
+            };
+        }
     }
 
     private static bool IsFileExist(string path)

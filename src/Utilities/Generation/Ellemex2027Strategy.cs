@@ -1,4 +1,3 @@
-using Ellemex.Sync.Actions;
 using System;
 
 namespace Utilities.Generation

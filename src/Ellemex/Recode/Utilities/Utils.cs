@@ -14,6 +14,7 @@ using System.Linq;
 using System.Globalization;
 using System.Threading;
 using System.Security.Principal;
+using System.Reflection;
 
 namespace Ellemex.Recode.Utilities
 {
@@ -370,6 +371,40 @@ namespace Ellemex.Recode.Utilities
         }
 
         #endregion Output
+
+        #region Conversions
+
+        public static long ToLong(string value, ref bool bOK)
+        {
+            long result;
+            bOK = Int64.TryParse(value, out result);
+            return result;
+        }
+
+        public static double ToDouble(string value, ref bool bOK)
+        {
+            double result;
+            bOK = Double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out result);
+            return result;
+        }
+
+        #endregion Conversions
+
+        #region Resources
+
+        /// <summary>
+        /// Opens the resource whose name ends with resourceName in the assembly file
+        /// resourceFileParent, which lies in this library's folder; null when there is none.
+        /// </summary>
+        public static Stream GetEmbededResPath(string resourceName, string resourceFileParent)
+        {
+            string folder = Path.GetDirectoryName(typeof(Utils).Assembly.Location);
+            Assembly assembly = Assembly.LoadFrom(Path.Combine(folder, resourceFileParent));
+            string name = assembly.GetManifestResourceNames().FirstOrDefault(n => n.EndsWith(resourceName));
+            return name == null ? null : assembly.GetManifestResourceStream(name);
+        }
+
+        #endregion Resources
 
         public static int GetGCDBySubtraction(int value1, int value2)
         {
