@@ -21,6 +21,11 @@ namespace JobManager.Tests
             string folder = TestFiles.NewFolder();
             Assert.Equal(folder, new BrowseForFolder().SelectFolder("Pick", folder, IntPtr.Zero));
             Assert.Null(new BrowseForFolder().SelectFolder("Pick", null, IntPtr.Zero));
+
+            string deep = Path.Combine(folder, new string('a', 90), new string('b', 90));
+            deep = Path.Combine(deep, new string('c', 257 - deep.Length)); // 258 characters, under MAX_PATH
+            Directory.CreateDirectory(deep);
+            Assert.Equal(deep, new BrowseForFolder().SelectFolder("Pick", deep, IntPtr.Zero));
         }
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]

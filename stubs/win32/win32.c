@@ -156,8 +156,10 @@ uint32_t SHGetPathFromIDList(const uint16_t *idList, uint16_t *path)
     if (!idList || !path)
         return 0;
     size_t n = 0;
-    for (; idList[n] && n < 255; n++) /* the caller's buffer holds 256 characters */
-        path[n] = idList[n];
-    path[n] = 0;
+    while (idList[n])
+        n++;
+    if (n >= 260) /* the caller's buffer holds MAX_PATH (260) characters */
+        return 0;
+    memcpy(path, idList, (n + 1) * sizeof(uint16_t));
     return 1;
 }

@@ -73,7 +73,7 @@ namespace Ellemex.Recode.Utilities
         /// <summary>
         /// The buffer passed to SHGetPathFromIDList must hold at least this many characters.
         /// </summary>
-        const int MAX_PATH = 256;
+        const int MAX_PATH = 260;
 
         private delegate Int32 BrowseCallbackHandler(IntPtr hwnd, UInt32 msg, UInt32 lParam, UInt32 dwData);
 
