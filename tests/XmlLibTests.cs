@@ -49,6 +49,17 @@ namespace JobManager.Tests
         }
 
         [Fact]
+        public void Node_UpdateAttributesTakesAnotherNodesAttributes()
+        {
+            RecodeXmlDoc doc = new RecodeXmlDoc(false);
+            Assert.True(doc.LoadXmlDocument(TestFiles.Write(_dir, "Jobs.xml", "<JobManager><Job Name=\"first\" /><Job Name=\"second\" Quality=\"4\" /></JobManager>")));
+            RecodeXmlNode job = new RecodeXmlNode(doc.RootNode["Job"]);
+            Assert.True(job.UpdateAttributes(doc.RootNode.LastChild));
+            Assert.Equal("second", (string)job[XmlAttributeName.NAME]);
+            Assert.Equal(4, (int)job[XmlAttributeName.QUALITY]);
+        }
+
+        [Fact]
         public void Save_KeepsTheFileWhenTheDocumentFailsTheSchema()
         {
             string path = TestFiles.Write(_dir, "Jobs.xml", "<JobManager />");

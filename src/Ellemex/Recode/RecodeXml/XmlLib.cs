@@ -773,7 +773,7 @@ namespace Ellemex.Recode.RecodeXml
                     XmlAttribute xaNew = parent.CreateAttribute(xaAtt.Name);
                     xaNew.Value = xaAtt.Value;
                     _xnInterNode.Attributes.Append(xaNew);
-                    _allAttributes[xaAtt.Name] = xaNew.Value;
+                    _allAttributes[xaAtt.Name] = new RecodeXmlAtt(xaNew.Value, xaAtt.Name, _xnInterNode);
                 }
             }
 
