@@ -142,6 +142,7 @@ namespace JobManager.Tests
             Assert.False(doc.SetValue("Player/Path", "a"));
             Assert.False(doc.SetValue("Player/Path", ""));
             Assert.True(doc.SetValue("Player/Path", "b"));
+            Assert.Single(doc.GetElements("Player", "Path"));
 
             string copy = Path.Combine(_dir, "new", "settings.xml");
             doc.Save(copy);

@@ -507,7 +507,7 @@ namespace Ellemex.Recode.Utilities
             XElement elem = GetElement(path, this.Xml);
             if (elem != null)
             {
-                foreach (XElement child in elem.Elements(elementName))
+                foreach (XElement child in elem.Elements(Namespace + elementName))
                 {
                     yield return child;
                 }
