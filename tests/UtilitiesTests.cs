@@ -88,13 +88,14 @@ namespace JobManager.Tests
 
                 stream.Seek(-200, (int)SeekOrigin.Current, number);
                 Assert.Equal(0, Marshal.ReadInt64(number));
-                stream.Seek(10, (int)SeekOrigin.End, number);
+                stream.Seek(-10, (int)SeekOrigin.End, number);
                 Assert.Equal(90, Marshal.ReadInt64(number));
 
                 stream.Seek(120, (int)SeekOrigin.Begin, IntPtr.Zero);
                 stream.LastRead = -1;
-                stream.Read(new byte[5], 5, IntPtr.Zero);
+                stream.Read(new byte[5], 5, number);
                 Assert.Equal(-1, stream.LastRead);
+                Assert.Equal(0, Marshal.ReadInt32(number));
             }
             finally
             {

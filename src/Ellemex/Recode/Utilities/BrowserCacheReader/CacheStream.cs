@@ -37,11 +37,12 @@ namespace Ellemex.Recode.Utilities.BrowserCacheReader
 
             if (cb > 0 && Read(cb, ref pv))
             {
-                // pcbRead is written only on success; at end of stream or on failure it is left
-                // untouched.
                 if (pcbRead != IntPtr.Zero)
                     Marshal.WriteInt32(pcbRead, cb);
             }
+            // At end of stream or on failure nothing was read.
+            else if (pcbRead != IntPtr.Zero)
+                Marshal.WriteInt32(pcbRead, 0);
         }
 
         public void Write(byte[] pv, Int32 cb, IntPtr pcbWritten)
@@ -61,8 +62,8 @@ namespace Ellemex.Recode.Utilities.BrowserCacheReader
                     _currentOffset += (Int32)dlibMove;
                     break;
                 case System.IO.SeekOrigin.End:
-                    // End subtracts dlibMove from _size, so a move of 10 lands at _size - 10.
-                    _currentOffset = _size - (Int32)dlibMove;
+                    // A move of -10 lands at _size - 10.
+                    _currentOffset = _size + (Int32)dlibMove;
                     break;
             }
 
