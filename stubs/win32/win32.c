@@ -5,7 +5,7 @@
  *  - LoadLibrary / GetProcAddress / FreeLibrary: dlopen / dlsym / dlclose.
  *  - OutputDebugString: the text on stderr.
  *  - SHGetFileInfo: type name "EXT File" from the extension ("File" with none); icon: a blank
- *    16x16 GDI+ bitmap, which is what an HICON is to Mono's System.Drawing.
+ *    16x16 GDI+ bitmap, which is what an HICON is to Mono's System.Drawing. DestroyIcon frees it.
  *  - SHBrowseForFolder / SendMessage / SHGetPathFromIDList: no dialog is drawn. The callback gets
  *    BFFM_INITIALIZED; the stand-in user accepts the folder preselected with BFFM_SETSELECTION, and
  *    cancels when there is none. The id list is that path in UTF-16, malloc'd (freed by the caller).
@@ -99,6 +99,18 @@ void *SHGetFileInfo(const char *path, uint32_t fileAttributes, SHFILEINFOA *info
             return NULL;
     }
     return (void *)1;
+}
+
+/* user32 */
+
+int DestroyIcon(void *icon)
+{
+    void *gdiplus = dlopen("libgdiplus.so.0", RTLD_NOW);
+    int (*dispose)(void *) = gdiplus ? (int (*)(void *))dlsym(gdiplus, "GdipDisposeImage") : NULL;
+    int ok = icon && dispose && dispose(icon) == 0;
+    if (gdiplus)
+        dlclose(gdiplus);
+    return ok;
 }
 
 /* shell32 / user32: the folder picker */

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace Ellemex.Recode.Utilities
 {
     /// <summary>
-    /// kernel32 and shell32 calls used by Utils and DynamicDllLoader.
+    /// kernel32, shell32 and user32 calls used by Utils and DynamicDllLoader.
     /// </summary>
     internal static class NativeMethods
     {
@@ -31,6 +31,10 @@ namespace Ellemex.Recode.Utilities
 
         [DllImport("shell32.dll", CharSet = CharSet.Ansi)]
         public static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbFileInfo, uint uFlags);
+
+        [DllImport("User32.dll", SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool DestroyIcon(IntPtr hIcon);
 
         [DllImport("kernel32.dll", CharSet = CharSet.Ansi)]
         public static extern void OutputDebugString(string lpOutputString);

@@ -359,7 +359,10 @@ namespace Ellemex.Recode.Utilities
             // Send the ICO Request into 'shInfo' variable
             NativeMethods.SHGetFileInfo(strPath, 256, ref shInfo, (uint)cbSHFileInfo, (uint)flags);
 
-            return Icon.FromHandle(shInfo.hIcon);
+            // The copy has its own handle, so the shell's one is destroyed here.
+            System.Drawing.Icon icon = (System.Drawing.Icon)Icon.FromHandle(shInfo.hIcon).Clone();
+            NativeMethods.DestroyIcon(shInfo.hIcon);
+            return icon;
         }
         #endregion Shell
 
