@@ -16,29 +16,32 @@ namespace Ellemex.Recode
   public class RecodeSysTrayNotifier : IDisposable
   {
     NotifyIcon _notifyIcon = new NotifyIcon();
-    System.Timers.Timer _timer = new System.Timers.Timer();
+    System.Windows.Forms.Timer _timer = new System.Windows.Forms.Timer();
 
     #region method for NotifyIcon
     public RecodeSysTrayNotifier()
     {
       // The icon is read from the entry assembly's resources, so this must run inside the host
       // executable that embeds it.
-      Stream nieroRecodeIcon = Assembly.GetEntryAssembly().GetManifestResourceStream(
-        "Ellemex.Recode.Resources.Ellemex Recode.ico");
-      _notifyIcon.Icon = new Icon(nieroRecodeIcon, SystemInformation.SmallIconSize);
+      using (Stream nieroRecodeIcon = Assembly.GetEntryAssembly().GetManifestResourceStream(
+        "Ellemex.Recode.Resources.Ellemex Recode.ico"))
+      {
+        _notifyIcon.Icon = new Icon(nieroRecodeIcon, SystemInformation.SmallIconSize);
+      }
       _notifyIcon.BalloonTipIcon = ToolTipIcon.Info;
       _notifyIcon.Visible = true;
 
       _notifyIcon.BalloonTipShown += new EventHandler(NotifyIcon_BalloonTipShown);
       _notifyIcon.BalloonTipClosed += new EventHandler(NotifyIcon_BalloonTipClosed);
 
-      // The timer fires on a thread-pool thread and hides the whole tray icon, not only the
+      // The timer ticks on the UI thread, once, and hides the whole tray icon, not only the
       // balloon.
-      _timer.Elapsed += new ElapsedEventHandler(OnTimedEvent);
+      _timer.Tick += new EventHandler(OnTimedEvent);
     }
 
-    private void OnTimedEvent(object source, ElapsedEventArgs e)
+    private void OnTimedEvent(object source, EventArgs e)
     {
+      _timer.Enabled = false;
       _notifyIcon.Visible = false;
     }
 
@@ -117,8 +120,9 @@ namespace Ellemex.Recode
       {
         _disposed = true;
         _notifyIcon.Dispose();
+        _timer.Dispose();
       }
-      // Called even on repeated calls; the timer itself is not disposed.
+      // Called even on repeated calls.
       GC.SuppressFinalize(this);
     }
 
