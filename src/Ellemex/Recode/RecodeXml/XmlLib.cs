@@ -490,6 +490,14 @@ namespace Ellemex.Recode.RecodeXml
                 if (_allXmlErrors.XmlLoadError.GetErrorWarningCount() > 0)
                 {
                     RecodeXmlError.SendXmlError(this, XMLERRCODE.XML_ERROR_WHILE_LOAD, "Error in loading XML file", "");
+                    if (resourceStream != null)
+                    {
+                        resourceStream.Close();
+                    }
+                    if (schemaResourceStream != null)
+                    {
+                        schemaResourceStream.Close();
+                    }
                     return false;
                 }
             }
