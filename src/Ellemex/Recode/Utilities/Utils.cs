@@ -563,7 +563,7 @@ namespace Ellemex.Recode.Utilities
                 }
                 catch (System.Exception)
                 {
-                    return;
+                    throw;
                 }
             }
 
