@@ -54,9 +54,6 @@ namespace Ellemex.Recode.Utilities
             return ImportanceIndex < DEFAULT_IMPORTANCE_INDEX;
         }
         static int DEFAULT_IMPORTANCE_INDEX = 100;
-        /// <summary>
-        /// Static, so every constructor call overwrites one shared value for all instances.
-        /// </summary>
-        static bool _systemDefaultPlayer = false;
+        bool _systemDefaultPlayer = false;
     }
 }
