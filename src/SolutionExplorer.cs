@@ -113,9 +113,10 @@ public class SolutionExplorer
         {
             RegistryKey key;
 
-            // Opened read-only.
+            // Opened read-only, and closed when reading ends.
             key = rootkey.OpenSubKey(subKey, false);
 
+            using (key)
             if (key != null)
             {
                 string[] strR = key.GetValueNames();
