@@ -217,9 +217,8 @@ namespace BackItUp.Common
                     return;
                 }
 
-                // The queue is created even when tracking is disabled. Track calls then keep
-                // enqueueing items that no thread ever drains, so the queue grows for the life of
-                // the process.
+                // The queue is dropped again below when tracking is disabled, since no thread
+                // would drain it; Track calls then queue nothing.
                 _trackItemQueue = new Queue<TrackItem>();
                 _thread = new Thread(new ParameterizedThreadStart(AnalyticsTrackThread));
                 // A background thread does not keep the process alive when the application exits.
@@ -260,6 +259,7 @@ namespace BackItUp.Common
                 }
                 else
                 {
+                    _trackItemQueue = null;
                     Trace.WriteLine(string.Format("Can not AnalyticsHelper.StartAnalyticsTrack because is volume license"));
                 }
             }
@@ -340,17 +340,14 @@ namespace BackItUp.Common
             }
             finally
             {
-                // The queue is cleared and set to null only when it still holds items. After that,
-                // the Track methods return early and stop queuing.
+                // The queue is cleared and set to null. After that, the Track methods return early
+                // and stop queuing.
                 if (_trackItemQueue != null)
                 {
-                    if (_trackItemQueue.Count > 0)
+                    lock (_trackItemQueue)
                     {
-                        lock (_trackItemQueue)
-                        {
-                            _trackItemQueue.Clear();
-                            _trackItemQueue = null;
-                        }
+                        _trackItemQueue.Clear();
+                        _trackItemQueue = null;
                     }
                 }
             }
@@ -359,19 +356,19 @@ namespace BackItUp.Common
         public static void TrackEvent(string category, string action)
         {
             // Returns without queuing before StartAnalyticsTrack has created the queue, or after
-            // the thread has discarded it.
-            if (_trackItemQueue == null)
+            // the thread has discarded it. Copied to a local, since the thread may set the field
+            // to null at any time.
+            Queue<TrackItem> queue = _trackItemQueue;
+            if (queue == null)
             {
                 return;
             }
 
-            // The null check above is made outside the lock. If the thread sets the field to null
-            // in between, the lock statement receives null and throws.
-            lock (_trackItemQueue)
+            lock (queue)
             {
                 // A plain event has an empty label, since the constructor sets Lable to null, and
                 // a value of 0.
-                _trackItemQueue.Enqueue(new TrackItem(category, action, TrackItem.TrackItemType.Event));
+                queue.Enqueue(new TrackItem(category, action, TrackItem.TrackItemType.Event));
             }
 
             NLogger.LogHelper.UILogger.DebugFormat("AnalyticsHelper.TrackEvent({0}, {1})", category, action);
@@ -379,14 +376,15 @@ namespace BackItUp.Common
 
         public static void TrackEvent(string category, string action, string lable, int value)
         {
-            if (_trackItemQueue == null)
+            Queue<TrackItem> queue = _trackItemQueue;
+            if (queue == null)
             {
                 return;
             }
 
-            lock (_trackItemQueue)
+            lock (queue)
             {
-                _trackItemQueue.Enqueue(new TrackItem(category, action, TrackItem.TrackItemType.Event, lable: lable, value: value));
+                queue.Enqueue(new TrackItem(category, action, TrackItem.TrackItemType.Event, lable: lable, value: value));
             }
 
             NLogger.LogHelper.UILogger.DebugFormat("AnalyticsHelper.TrackEvent(category:{0}, action:{1}, lable:{2}, value:{3})", category, action, lable, value);
@@ -394,14 +392,15 @@ namespace BackItUp.Common
 
         public static void TrackErrorEvent(string category, string action, int errCode)
         {
-            if (_trackItemQueue == null)
+            Queue<TrackItem> queue = _trackItemQueue;
+            if (queue == null)
             {
                 return;
             }
 
-            lock (_trackItemQueue)
+            lock (queue)
             {
-                _trackItemQueue.Enqueue(new TrackItem(category, action, TrackItem.TrackItemType.ErrorEvent, errCode));
+                queue.Enqueue(new TrackItem(category, action, TrackItem.TrackItemType.ErrorEvent, errCode));
             }
 
             NLogger.LogHelper.UILogger.DebugFormat("AnalyticsHelper.TrackErrorEvent({0}, {1}, {2})", category, action, errCode);
@@ -409,16 +408,17 @@ namespace BackItUp.Common
 
         public static void TrackPageView(TrackItem screen)
         {
-            if (_trackItemQueue == null)
+            Queue<TrackItem> queue = _trackItemQueue;
+            if (queue == null)
             {
                 return;
             }
 
-            lock (_trackItemQueue)
+            lock (queue)
             {
                 // The given instance is queued itself, not a copy, so later changes to it would
                 // affect what is sent.
-                _trackItemQueue.Enqueue(screen);
+                queue.Enqueue(screen);
             }
             NLogger.LogHelper.UILogger.DebugFormat("AnalyticsHelper.TrackPageView({0}, {1})", screen.Title, screen.Url);
         }
