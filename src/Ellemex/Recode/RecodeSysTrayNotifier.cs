@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Forms;
 using System.Drawing;
-using System.Timers;
 
 namespace Ellemex.Recode
 {
