@@ -117,25 +117,27 @@ public class SolutionExplorer
             key = rootkey.OpenSubKey(subKey, false);
 
             using (key)
-            if (key != null)
             {
-                string[] strR = key.GetValueNames();
-
-                if (strR != null)
+                if (key != null)
                 {
-                    foreach (string str in strR)
-                    {
-                        string val = key.GetValue(str) as string;
+                    string[] strR = key.GetValueNames();
 
-                        if (val != null)
+                    if (strR != null)
+                    {
+                        foreach (string str in strR)
                         {
-                            values.Add(new KeyValuePair<string, string> (str, val));
+                            string val = key.GetValue(str) as string;
+
+                            if (val != null)
+                            {
+                                values.Add(new KeyValuePair<string, string> (str, val));
+                            }
                         }
                     }
                 }
+                else
+                    return -1;
             }
-            else
-                return -1;
         }
         catch (Exception)
         {
