@@ -532,7 +532,7 @@ namespace Ellemex.Recode.RecodeXml
             }
 
             // True only when no error and no warning was logged.
-            return _allXmlErrors.XmlLoadError.GetErrorWarningCount() == 0;;
+            return _allXmlErrors.XmlLoadError.GetErrorWarningCount() == 0;
         }
 
         /// <summary>

@@ -354,7 +354,7 @@ namespace Ellemex.Recode.Utilities
             // Create the Shared Shell Instance Object
             NativeMethods.SHFILEINFO shInfo = new NativeMethods.SHFILEINFO();
             int cbSHFileInfo = Marshal.SizeOf(shInfo);
-            NativeMethods.SHGFI flags = NativeMethods.SHGFI.Icon | NativeMethods.SHGFI.UseFileAttributes; ;
+            NativeMethods.SHGFI flags = NativeMethods.SHGFI.Icon | NativeMethods.SHGFI.UseFileAttributes;
             
             // Send the ICO Request into 'shInfo' variable
             NativeMethods.SHGetFileInfo(strPath, 256, ref shInfo, (uint)cbSHFileInfo, (uint)flags);
