@@ -120,8 +120,7 @@ namespace Ellemex.Recode.RecodeXml
                 return -1;
             }
             bool bOK = false;
-            int nVal = rxaVar.ToInt(ref bOK);
-            return nVal;
+            return rxaVar.ToInt(ref bOK);
         }
 
         public static implicit operator long(RecodeXmlAtt rxaVar)
@@ -132,8 +131,7 @@ namespace Ellemex.Recode.RecodeXml
                 return -1;
             }
             bool bOK = false;
-            long nVal = Utils.ToLong(rxaVar.XmlAttVal, ref bOK);
-            return nVal;
+            return Utils.ToLong(rxaVar.XmlAttVal, ref bOK);
         }
 
         public static implicit operator RecodeXmlAtt(int nVal)
@@ -153,8 +151,7 @@ namespace Ellemex.Recode.RecodeXml
                 return false;
             }
             bool bOK = false;
-            int nVal = rxaVar.ToInt(ref bOK);
-            return nVal != 0;
+            return rxaVar.ToInt(ref bOK) != 0;
         }
 
         /// <summary>
@@ -162,7 +159,7 @@ namespace Ellemex.Recode.RecodeXml
         /// </summary>
         public static implicit operator RecodeXmlAtt(bool bVal)
         {
-            return new RecodeXmlAtt((bVal == true) ? "1" : "0");
+            return new RecodeXmlAtt(bVal ? "1" : "0");
         }
 
         public static implicit operator double(RecodeXmlAtt rxaVar)
@@ -173,8 +170,7 @@ namespace Ellemex.Recode.RecodeXml
                 return -1;
             }
             bool bOK = false;
-            double dblVal = Utils.ToDouble(rxaVar.XmlAttVal, ref bOK);
-            return dblVal;
+            return Utils.ToDouble(rxaVar.XmlAttVal, ref bOK);
         }
 
         /// <summary>
@@ -803,7 +799,7 @@ namespace Ellemex.Recode.RecodeXml
             set
             {
                 RecodeXmlAtt rxaInterAtt = _allAttributes[strKeyName] as RecodeXmlAtt;
-                RecodeXmlAtt rxaNewAtt = value as RecodeXmlAtt;
+                RecodeXmlAtt rxaNewAtt = value;
                 // Updating the existing wrapper in place keeps references held elsewhere current.
                 // Its setter also writes to the node when the wrapper is tied to one.
                 if (rxaInterAtt != null && rxaNewAtt != null)
@@ -836,7 +832,7 @@ namespace Ellemex.Recode.RecodeXml
                 {
                     // Because this goes through the string conversion, a null value writes "" and
                     // reports XML_NULL_NODE.
-                    _xnInterNode.Attributes[strKeyName].Value = (string)value;
+                    _xnInterNode.Attributes[strKeyName].Value = value;
                     return;
                 }
                 RecodeXmlError.SendXmlError(this, XMLERRCODE.XML_NULL_NODE, "Attribute null node error.", "");
