@@ -666,13 +666,13 @@ namespace Ellemex.Recode.RecodeXml
 
         public static RecodeXmlErrorArgs CreateArg(
             XMLERRCODE reErrorCode,
-            string strErrorDescriptionm,
+            string strErrorDescription,
             string strXmlFileName)
         {
             RecodeXmlErrorArgs rxeArg = new RecodeXmlErrorArgs();
 
             rxeArg.ErrorCode = reErrorCode;
-            rxeArg.ErrorDescription = strErrorDescriptionm;
+            rxeArg.ErrorDescription = strErrorDescription;
             rxeArg.XmlFileName = strXmlFileName;
             return rxeArg;
         }
