@@ -557,14 +557,7 @@ namespace Ellemex.Recode.Utilities
             string directoryPath = Path.GetDirectoryName(fullPath);
             if (!string.IsNullOrEmpty(directoryPath) && !Directory.Exists(directoryPath))
             {
-                try
-                {
-                    Directory.CreateDirectory(directoryPath);
-                }
-                catch (System.Exception)
-                {
-                    throw;
-                }
+                Directory.CreateDirectory(directoryPath);
             }
 
             System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(fullPath, writerSettings);
