@@ -360,7 +360,7 @@ namespace Ellemex.Recode.Utilities
             NativeMethods.SHGetFileInfo(strPath, 256, ref shInfo, (uint)cbSHFileInfo, (uint)flags);
 
             // The copy has its own handle, so the shell's one is destroyed here.
-            System.Drawing.Icon icon = (System.Drawing.Icon)Icon.FromHandle(shInfo.hIcon).Clone();
+            Icon icon = (Icon)Icon.FromHandle(shInfo.hIcon).Clone();
             NativeMethods.DestroyIcon(shInfo.hIcon);
             return icon;
         }
