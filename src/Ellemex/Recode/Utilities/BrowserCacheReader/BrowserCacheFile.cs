@@ -56,12 +56,12 @@ namespace Ellemex.Recode.Utilities.BrowserCacheReader
 
                 // A request running past the end of the file fails whole; no partial data is
                 // returned.
-                if ((Int64)(_currentOffset + size) > _reader.BaseStream.Length)
+                if (_currentOffset + size > _reader.BaseStream.Length)
                 {
                     return false;
                 }
 
-                _reader.BaseStream.Position = (Int64)_currentOffset;
+                _reader.BaseStream.Position = _currentOffset;
                 Int32 remain = size;
                 Int32 pos = 0;
                 while (remain > 0)

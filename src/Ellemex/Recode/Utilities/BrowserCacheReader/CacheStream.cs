@@ -30,7 +30,7 @@ namespace Ellemex.Recode.Utilities.BrowserCacheReader
         public void Read(byte[] pv, Int32 cb, IntPtr pcbRead)
         {
             // Clamps reads at _size; e.g. size 100, offset 90, cb 20 reads 10 bytes.
-            if ((Int32)(cb + _currentOffset) > _size)
+            if (cb + _currentOffset > _size)
             {
                 cb = _size - _currentOffset;
             }
