@@ -41,9 +41,9 @@ namespace Ellemex.Recode.Utilities.BrowserCacheReader
     {
         private BinaryReader _reader = null;
 
-        public BrowserCacheFileReader(String LocalPath, Int32 size) : base(size)
+        public BrowserCacheFileReader(String localPath, Int32 size) : base(size)
         {
-            _reader = BrowserCacheFileBase.GetBinaryReader(LocalPath);
+            _reader = BrowserCacheFileBase.GetBinaryReader(localPath);
         }
 
         protected override Boolean Read(Int32 size, ref byte[] data)
