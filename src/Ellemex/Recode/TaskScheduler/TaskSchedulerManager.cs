@@ -111,7 +111,6 @@ namespace Ellemex.Recode.TaskScheduler
             strExePath = "'" + strExePath + "'";
 
 
-            strXmlFilePath = strXmlFilePath.Replace("\\\\", "\\\\");
             // Backslashes in the XML path become forward slashes.
             strXmlFilePath = strXmlFilePath.Replace("\\", "/");
 
