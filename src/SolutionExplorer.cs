@@ -120,17 +120,17 @@ public class SolutionExplorer
             {
                 if (key != null)
                 {
-                    string[] strR = key.GetValueNames();
+                    string[] valueNames = key.GetValueNames();
 
-                    if (strR != null)
+                    if (valueNames != null)
                     {
-                        foreach (string str in strR)
+                        foreach (string valueName in valueNames)
                         {
-                            string val = key.GetValue(str) as string;
+                            string val = key.GetValue(valueName) as string;
 
                             if (val != null)
                             {
-                                values.Add(new KeyValuePair<string, string> (str, val));
+                                values.Add(new KeyValuePair<string, string> (valueName, val));
                             }
                         }
                     }
