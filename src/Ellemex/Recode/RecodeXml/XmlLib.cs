@@ -799,15 +799,14 @@ namespace Ellemex.Recode.RecodeXml
             set
             {
                 RecodeXmlAtt rxaInterAtt = _allAttributes[strKeyName] as RecodeXmlAtt;
-                RecodeXmlAtt rxaNewAtt = value;
                 // Updating the existing wrapper in place keeps references held elsewhere current.
                 // Its setter also writes to the node when the wrapper is tied to one.
-                if (rxaInterAtt != null && rxaNewAtt != null)
+                if (rxaInterAtt != null && value != null)
                 {
-                    rxaInterAtt.XmlAttVal = rxaNewAtt.XmlAttVal;
-                    if (rxaNewAtt.ParentNode != null)
+                    rxaInterAtt.XmlAttVal = value.XmlAttVal;
+                    if (value.ParentNode != null)
                     {
-                        rxaInterAtt.ParentNode = rxaNewAtt.ParentNode;
+                        rxaInterAtt.ParentNode = value.ParentNode;
                     }
                 }
                 else
